@@ -33,6 +33,12 @@ public class SyviraTrackableEventHandler : MonoBehaviour,
         {
             mTrackableBehaviour.RegisterTrackableEventHandler(this);
         }
+        var cameraAutofocus = (CameraAutofocus)FindObjectOfType(typeof(CameraAutofocus));
+        if (cameraAutofocus)
+        {
+            Found += cameraAutofocus.FoundTargget;
+            Lost += cameraAutofocus.LostTargget;
+        }
     }
 
     protected virtual void OnDestroy()

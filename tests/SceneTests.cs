@@ -65,6 +65,16 @@ public class SceneTests : IDisposable
     }
 
     [Fact]
+    public void RefocusesEveryTwoSecondsUntilATargetIsFound()
+    {
+        Unlock();
+        Assert.Equal(2, Count(Run("wait 4.5"), Trigger));
+        Assert.Contains("CameraDevice: focus FOCUS_MODE_CONTINUOUSAUTO", Run("track Target1 TRACKED"));
+        Assert.Equal(0, Count(Run("wait 4"), Trigger));
+        Assert.Equal(1, Count(Run("track Target1 NO_POSE", "wait 2.5"), Trigger));
+    }
+
+    [Fact]
     public void TapRefocusesUnlessAUiObjectIsSelected()
     {
         Assert.Equal(1, Count(Run("tap"), Trigger));
