@@ -126,7 +126,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float deltaTime { get; internal set; }
+        public static float deltaTime { get; } = 1f / 60;
     }
 
     public enum TouchPhase { Ended }
@@ -185,7 +185,6 @@ namespace UnityEngine
         {
             Input.keyDown = key;
             Input.touchCount = tap ? 1 : 0;
-            Time.deltaTime = 1f / 60;
             time += Time.deltaTime;
             foreach (var o in objects.ToArray())
                 if (o.activeInHierarchy && started.Add(o))
