@@ -22,7 +22,7 @@ public class CameraAutofocus : MonoBehaviour
         {
             SetFocusModeTrgger = true;
             myTime = 0;
-            StopCoroutine(TriggerAutoFocusAndEnableContinuousFocusIfSet());
+            StopAllCoroutines();
             OnStarted();
         }
        

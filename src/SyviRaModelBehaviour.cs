@@ -80,7 +80,10 @@ public class SyviRaModelBehaviour : MonoBehaviour
         }
         else if (curAnimState == AnimState.ShowApperacneAnim)
         {
-            curAnimMgr.StartPlayAnim();
+            if (curAnimMgr != null)
+            {
+                curAnimMgr.StartPlayAnim();
+            }
             // Update has no branch for ShowSecnondAnim, so it waits there until StopPouring or a
             // lost target resets it.
             curAnimState = AnimState.ShowSecnondAnim;

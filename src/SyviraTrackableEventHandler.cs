@@ -81,7 +81,9 @@ public class SyviraTrackableEventHandler : MonoBehaviour,
                 Found?.Invoke();
             }
         }
-        else if (previousStatus == TrackableBehaviour.Status.TRACKED &&
+        else if ((previousStatus == TrackableBehaviour.Status.DETECTED ||
+                  previousStatus == TrackableBehaviour.Status.TRACKED ||
+                  previousStatus == TrackableBehaviour.Status.EXTENDED_TRACKED) &&
                  newStatus == TrackableBehaviour.Status.NO_POSE)
         {
             Debug.Log("Trackable " + mTrackableBehaviour.TrackableName + " lost");

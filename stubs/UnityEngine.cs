@@ -96,8 +96,8 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public void StartCoroutine(IEnumerator routine) => Engine.Resume(routine);
-        public void StopCoroutine(IEnumerator routine) => Engine.routines.RemoveAll(r => r.routine == routine);
+        public void StartCoroutine(IEnumerator routine) => Engine.Resume(this, routine);
+        public void StopAllCoroutines() => Engine.routines.RemoveAll(r => r.script == this);
         public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Engine.time + time));
     }
 
@@ -158,7 +158,7 @@ namespace UnityEngine
     public static class Engine
     {
         internal static List<GameObject> objects = new List<GameObject>();
-        internal static List<(IEnumerator routine, float at)> routines = new List<(IEnumerator, float)>();
+        internal static List<(MonoBehaviour script, IEnumerator routine, float at)> routines = new List<(MonoBehaviour, IEnumerator, float)>();
         internal static List<(MonoBehaviour script, string method, float at)> invokes = new List<(MonoBehaviour, string, float)>();
         internal static float time;
         static readonly HashSet<GameObject> started = new HashSet<GameObject>();
@@ -195,7 +195,7 @@ namespace UnityEngine
             foreach (var due in routines.Where(r => r.at <= time).ToArray())
             {
                 routines.Remove(due);
-                Resume(due.routine);
+                Resume(due.script, due.routine);
             }
             foreach (var due in invokes.Where(i => i.at <= time).ToArray())
             {
@@ -218,10 +218,10 @@ namespace UnityEngine
             objects.Clear();
         }
 
-        internal static void Resume(IEnumerator routine)
+        internal static void Resume(MonoBehaviour script, IEnumerator routine)
         {
             if (routine.MoveNext())
-                routines.Add((routine, time + ((routine.Current as WaitForSeconds)?.seconds ?? 0)));
+                routines.Add((script, routine, time + ((routine.Current as WaitForSeconds)?.seconds ?? 0)));
         }
 
         /// <summary>

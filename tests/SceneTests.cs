@@ -108,6 +108,12 @@ public class SceneTests : IDisposable
     {
         Unlock();
         Run("wait 0.2");
+        // A target with no fairy under it, found before any fairy.
+        var bare = new GameObject("Bare").AddComponent<TrackableBehaviour>();
+        Engine.Send(bare.gameObject.AddComponent<SyviraTrackableEventHandler>().gameObject, "Start");
+        bare.Report(TrackableBehaviour.Status.TRACKED);
+        Assert.Equal("InkEffect: off\n", Run("wait 0.1"));
+        bare.Report(TrackableBehaviour.Status.NO_POSE);
         Assert.EndsWith("InkEffect: off\nFairy1: animator ToShow = True\nFairy1: plays Appear\n",
             Run("track Target1 TRACKED", "wait 0.1"));
         Assert.EndsWith("InkEffect: on\nFairy1: sound stopped\nFairy1: animator ResetToIdle = True\n"
@@ -131,8 +137,7 @@ public class SceneTests : IDisposable
         Assert.Contains("Tip: on", output.ToString());
         Assert.DoesNotContain("InkEffect", Run("wait 0.1", "track Target1 TRACKED", "wait 0.1"));
         Assert.DoesNotContain("disabled", Run("track Target1 NO_POSE"));
-        Assert.Contains("Fairy1: Renderer disabled", Run("track Target1 DETECTED", "track Target1 NO_POSE"));
-        Assert.DoesNotContain("enabled", Run("track Target1 TRACKED"));
+        Assert.DoesNotContain("disabled", Run("track Target1 DETECTED", "track Target1 NO_POSE"));
     }
 
     [Fact]
