@@ -9,7 +9,7 @@ public class CameraAutofocus : MonoBehaviour
     /// <summary>
     /// True while a target is found. While false, Update triggers an autofocus every 2 seconds.
     /// </summary>
-    private bool SetFocusModeTrgger;
+    private bool isTargetFound;
     private float myTime;
 
     /// <summary>
@@ -18,9 +18,9 @@ public class CameraAutofocus : MonoBehaviour
     /// </summary>
     public void FoundTargget()
     {
-        if (!SetFocusModeTrgger)
+        if (!isTargetFound)
         {
-            SetFocusModeTrgger = true;
+            isTargetFound = true;
             myTime = 0;
             StopAllCoroutines();
             OnStarted();
@@ -29,16 +29,16 @@ public class CameraAutofocus : MonoBehaviour
     }
     public void LostTargget()
     {
-        if (SetFocusModeTrgger)
+        if (isTargetFound)
         {                              
-            SetFocusModeTrgger = false;
+            isTargetFound = false;
             myTime = 0;
         }
 
     }
     private void Update()
     {
-        if (!SetFocusModeTrgger)
+        if (!isTargetFound)
         {
             myTime += Time.deltaTime;
             // Counts seconds with no target; at 60 fps about 120 frames pass between triggers.
