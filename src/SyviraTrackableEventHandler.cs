@@ -100,8 +100,7 @@ public class SyviraTrackableEventHandler : MonoBehaviour,
             // Runs even while locked and for every remaining status change. It hides the children
             // and raises Lost, but leaves the coordinator's animation state untouched.
             OnTrackingLost();
-            if (Lost != null)
-                Lost?.Invoke();
+            Lost?.Invoke();
         }
     }
 
